@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameplayLightingPreset : ScriptableObject
+{
+    public GameplayLighting.Setting setting;
+}
