@@ -65,6 +65,8 @@ public class GameplayLighting : MonoBehaviour
 
     private void Awake()
     {
+        this.sky_tint_id = Shader.PropertyToID("_SkyTint");
+        this.ground_color_id = Shader.PropertyToID("_GroundColor");
     }
 
     private void Start()
@@ -112,6 +114,7 @@ public class GameplayLighting : MonoBehaviour
 
     private void Update()
     {
+        this.SyncLighting();
     }
 
     public void SetBonusExposure(bool bonus_exposure)

@@ -63,12 +63,12 @@ public class GameplayUserData : MonoBehaviour
             };
         }
 
-        MyUtils.LoadFromFile<Data>( ref user_data, save_name );
+        FileUtils.LoadFromFile<Data>( ref user_data, save_name );
     }
 
     public void Save()
     {
-        MyUtils.SaveToFile<Data>( user_data, save_name );
+        FileUtils.SaveToFile<Data>( user_data, save_name );
     }
 
     public double RewardFlip()

@@ -138,7 +138,7 @@ public class UIOfflineEarning : MonoBehaviour
 
     void ConfirmViewAdsEarning()
     {
-        var reward = recent_offline_earning;
+        var reward = recent_offline_earning * 2;
         GameplayUserData.Instance.RewardNormal(reward);
         hook_offline_earning_received?.Invoke(reward);
 
