@@ -491,7 +491,7 @@ public static class GameScenes
         setting.slider_sound = SliderNamed(setting.transform, "Sound");
         setting.slider_vibrate = SliderNamed(setting.transform, "Vibrate");
         setting.marker_button_purchase_noads = Obj("MarkerPurchase", setting.transform);
-        ButtonTo(setting.marker_button_purchase_noads.transform, "SettingsPurchase", setting.PurchaseNoAds);
+        ButtonTo(setting.transform, "SettingsPurchase", setting.PurchaseNoAds);
         ButtonTo(setting.transform, "SettingsRestore", setting.RestoreNoAds);
         ButtonTo(setting.transform, "Credits", setting.ShowCredit);
         ButtonTo(setting.transform, "SettingsClose", setting.Hide);

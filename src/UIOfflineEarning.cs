@@ -37,13 +37,13 @@ public class UIOfflineEarning : MonoBehaviour
     private IEnumerator Start()
     {
         anim.Play(anim_clear, 0, 0f);
-        yield return new WaitForSeconds(0.2f);
-
-        yield return new WaitForSeconds(UPDATE_DELTA);
 
         openad = SingletonsContainer.Find<OpenadManager>();
         start_title.Show();
         CheckOfflineEarning(true);
+        yield return new WaitForSeconds(0.2f);
+
+        yield return new WaitForSeconds(UPDATE_DELTA);
     }
 
     private void Update()

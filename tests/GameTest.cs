@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the example's game in a save folder of its own and drives it through the host's loop.
+public abstract class GameTest : IDisposable
+{
+    protected readonly StringWriter output = new StringWriter();
+    readonly TextWriter console = Console.Out;
+
+    protected GameTest()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("flip").FullName);
+        Console.SetOut(output);
+        UserData.Instance.tosAccepted = true;
+        UserData.Instance.isVersionPremium = false;
+        Program.Start();
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+    }
+
+    protected static void Wait(float seconds) { Host.Run(seconds); }
+
+    protected static void Do(params string[] commands)
+    {
+        foreach (var c in commands) Program.Execute(c);
+    }
+
+    protected static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    protected static GameplayUserData.Data Data { get { return GameplayUserData.InstanceData; } }
+
+    // Loads up to the main menu, with the tutorial already done unless asked for.
+    protected static void ToMenu(bool tutorial = false)
+    {
+        UITutorial.TutorialCompleted = !tutorial;
+        Wait(6);
+    }
+
+    protected static void Restart()
+    {
+        Program.Start();
+    }
+}
