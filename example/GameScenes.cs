@@ -15,8 +15,9 @@ public static class GameScenes
 
     // Ground profile of a platform: a landing hill falling from the start, a valley, then a ramp
     // up to a lip at the end (local z, y). The next platform starts at the lip and falls away.
-    public const float PLATFORM_LENGTH = 420f;
-    const float HILL_END = 260f, HILL_DROP = 150f, RAMP_RISE = 40f, WIDTH = 30f;
+    // A platform is shorter than the 240 behind its start at which GameplayEndlessStage drops it.
+    public const float PLATFORM_LENGTH = 200f;
+    const float HILL_END = 130f, HILL_DROP = 70f, RAMP_RISE = 20f, WIDTH = 30f;
     public const float GRAVITY = -100f;
 
     public static void Register()
@@ -110,23 +111,29 @@ public static class GameScenes
     }
 
     // ---- platforms ----
-    static float GroundHeight(float z)
+    static float GroundHeight(float z, bool start)
     {
+        if (z <= 0f)
+            return 0f;
         if (z <= HILL_END)
-            return -HILL_DROP * (1f - Mathf.Cos(Mathf.PI * z / HILL_END)) / 2f;
+        {
+            float u = z / HILL_END;
+            return start ? -HILL_DROP * u * u * (3f - 2f * u) : -HILL_DROP * (1f - (1f - u) * (1f - u));
+        }
         float t = (z - HILL_END) / (PLATFORM_LENGTH - HILL_END);
         return -HILL_DROP + RAMP_RISE * t * t;
     }
 
-    static Mesh GroundMesh(float start_z, float flat)
+    static Mesh GroundMesh(bool start)
     {
         var vertices = new List<Vector3>();
         var triangles = new List<int>();
-        int steps = 42;
+        int steps = 40;
+        float start_z = start ? -40f : 0f;
         for (int i = 0; i <= steps; i++)
         {
-            float z = Mathf.Lerp(start_z, PLATFORM_LENGTH + flat, i / (float)steps);
-            float y = GroundHeight(Mathf.Max(0f, z - flat));
+            float z = Mathf.Lerp(start_z, PLATFORM_LENGTH, i / (float)steps);
+            float y = GroundHeight(z, start);
             vertices.Add(new Vector3(-WIDTH / 2f, y, z));
             vertices.Add(new Vector3(WIDTH / 2f, y, z));
             if (i == 0) continue;
@@ -142,11 +149,11 @@ public static class GameScenes
 
     static readonly Material ground_material = new Material();
 
-    static GameplayItem Item(Transform group, string name, float z, bool boost)
+    static GameplayItem Item(Transform group, string name, float z, bool boost, bool start)
     {
         var go = Obj(name, group);
         go.layer = LayerMask.NameToLayer("Ignore Raycast");
-        go.transform.localPosition = new Vector3(0f, GroundHeight(z) + 1.5f, z);
+        go.transform.localPosition = new Vector3(0f, GroundHeight(z, start) + 1.5f, z);
         var collider = go.AddComponent<SphereCollider>();
         collider.isTrigger = true;
         collider.radius = 2.5f;
@@ -166,7 +173,7 @@ public static class GameScenes
 
         var ground = Obj("Ground", go.transform);
         ground.layer = LayerMask.NameToLayer("Platform");
-        var mesh = is_start ? GroundMesh(-40f, 40f) : GroundMesh(0f, 0f);
+        var mesh = GroundMesh(is_start);
         ground.AddComponent<MeshFilter>().sharedMesh = mesh;
         ground.AddComponent<MeshRenderer>().sharedMaterial = ground_material;
         ground.AddComponent<MeshCollider>().sharedMesh = mesh;
@@ -177,8 +184,8 @@ public static class GameScenes
         {
             var group = Obj("Items" + g, go.transform).transform;
             for (int i = 0; i < 3; i++)
-                Item(group, "Coin" + i, 120f + g * 10f + i * 12f, false);
-            Item(group, "Boost", 160f + g * 10f, true);
+                Item(group, "Coin" + i, 60f + g * 10f + i * 12f, false, is_start);
+            Item(group, "Boost", 110f + g * 10f, true, is_start);
             groups.Add(group);
         }
         platform.item_groups = groups.ToArray();
@@ -223,7 +230,7 @@ public static class GameScenes
         // the runner
         var mc = Obj("MC");
         mc.layer = ignore_raycast;
-        mc.transform.position = new Vector3(0f, 4f, 10f);
+        mc.transform.position = new Vector3(0f, 4f, -3f);
         var body = mc.AddComponent<Rigidbody>();
         body.drag = 0.3f;
         var collider = mc.AddComponent<SphereCollider>();

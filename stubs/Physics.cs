@@ -18,8 +18,6 @@ namespace UnityEngine
         public float bounciness;
 
         public PhysicMaterial() { }
-
-        public PhysicMaterial(string name) { this.name = name; }
     }
 
     public enum ForceMode
@@ -1256,11 +1254,12 @@ namespace UnityEngine
             bool accept;
             if (de0 >= 0f)
             {
-                // Crossed the plane during the step: on (or at the rim of) this triangle?
+                // Crossed the plane during the step: through this triangle? (Crossing the plane
+                // beside it, as past a lip where the next triangle's plane is, is no contact.)
                 var x = e0 + (e - e0) * (de0 / (de0 - de));
-                bool f;
-                var qx = ClosestOnTriangle(x, v0, v1, v2, out f);
-                accept = (x - qx).magnitude < r + margin;
+                bool through;
+                var qx = ClosestOnTriangle(x, v0, v1, v2, out through);
+                accept = through || (x - qx).sqrMagnitude < 1e-6f;
             }
             else
             {

@@ -167,24 +167,18 @@ namespace UnityEngine
         static readonly Color default_ambient = new Color(0.212f, 0.227f, 0.259f, 1f);
         static readonly Color default_fog = new Color(0.5f, 0.5f, 0.5f, 1f);
 
-        static Color ambient_sky = default_ambient;
+        public static Color ambientLight { get; set; } = default_ambient;
 
-        // ambientLight is the flat ambient colour, the same value as ambientSkyColor.
-        public static Color ambientLight { get { return ambient_sky; } set { ambient_sky = value; } }
-
-        public static Color ambientSkyColor { get { return ambient_sky; } set { ambient_sky = value; } }
+        public static Color ambientSkyColor { get; set; } = default_ambient;
 
         public static Color fogColor { get; set; } = default_fog;
-
-        public static bool fog { get; set; }
 
         public static Material skybox { get; set; }
 
         internal static void Reset()
         {
-            ambient_sky = default_ambient;
+            ambientLight = ambientSkyColor = default_ambient;
             fogColor = default_fog;
-            fog = false;
             skybox = null;
         }
     }
