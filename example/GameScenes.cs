@@ -230,7 +230,7 @@ public static class GameScenes
         // the runner
         var mc = Obj("MC");
         mc.layer = ignore_raycast;
-        mc.transform.position = new Vector3(0f, 4f, -3f);
+        mc.transform.position = new Vector3(0f, 4f, -6f);
         var body = mc.AddComponent<Rigidbody>();
         body.drag = 0.3f;
         var collider = mc.AddComponent<SphereCollider>();
@@ -511,6 +511,7 @@ public static class GameScenes
         tutorial.marker_hold_to_run = Panel(tutorial.transform, "HoldToRun");
         tutorial.marker_hold_to_spin = Panel(tutorial.transform, "HoldToSpin");
         tutorial.marker_release_tap = Panel(tutorial.transform, "ReleaseTap");
+        tutorial.marker_hold_to_run.updateMode = tutorial.marker_hold_to_spin.updateMode = tutorial.marker_release_tap.updateMode = AnimatorUpdateMode.UnscaledTime;
         tutorial.marker_covers = new[] { Obj("Cover", tutorial.transform) };
         tutorial.hidden_user_interfaces = new[] { settings_button.gameObject };
 

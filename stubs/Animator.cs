@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum AnimatorUpdateMode
     {
         Normal,
-        AnimatePhysics,
         UnscaledTime
     }
 
@@ -30,8 +29,6 @@ namespace UnityEngine
 
         public float normalizedTime { get { return normalized_time; } }
         public int shortNameHash { get { return short_hash; } }
-        public int fullPathHash { get { return full_hash; } }
-        public float length { get { return clip_length; } }
     }
 
     public class Animator : Behaviour
@@ -112,19 +109,7 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { bools[name] = value; }
 
-        public bool GetBool(string name)
-        {
-            bool v;
-            return bools.TryGetValue(name, out v) && v;
-        }
-
         public void SetFloat(string name, float value) { floats[name] = value; }
-
-        public float GetFloat(string name)
-        {
-            float v;
-            return floats.TryGetValue(name, out v) ? v : 0f;
-        }
 
         // No controller consumes triggers here, so a set trigger stays set (GetBool reads it).
         public void SetTrigger(string name) { bools[name] = true; }

@@ -56,12 +56,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normal_array.Clone(); }
-            set { normal_array = value == null ? new Vector3[0] : (Vector3[])value.Clone(); version++; }
-        }
-
         public Bounds bounds
         {
             get { return local_bounds; }
@@ -81,24 +75,6 @@ namespace UnityEngine
             b.SetMinMax(min, max);
             local_bounds = b;
         }
-
-        // Each vertex gets the normalized sum of the face normals of the triangles using it
-        // (face normal = Cross(b - a, c - a), Unity's clockwise front face).
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[vertex_array.Length];
-            for (int i = 0; i + 2 < index_array.Length; i += 3)
-            {
-                int a = index_array[i], b = index_array[i + 1], c = index_array[i + 2];
-                var face = Vector3.Cross(vertex_array[b] - vertex_array[a], vertex_array[c] - vertex_array[a]).normalized;
-                n[a] += face;
-                n[b] += face;
-                n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normal_array = n;
-            version++;
-        }
     }
 
     public sealed class MeshFilter : Component
@@ -106,13 +82,6 @@ namespace UnityEngine
         [SerializeField] Mesh m_Mesh;
 
         public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
-
-        // Unity would hand out a per-object copy here; the stand-in shares the one mesh.
-        public Mesh mesh
         {
             get { return m_Mesh; }
             set { m_Mesh = value; }
@@ -131,13 +100,6 @@ namespace UnityEngine
         }
 
         public Material sharedMaterial
-        {
-            get { return m_Material; }
-            set { m_Material = value; }
-        }
-
-        // Unity would instantiate a copy on first use; the stand-in shares the material.
-        public Material material
         {
             get { return m_Material; }
             set { m_Material = value; }

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int next_id;
+        internal static int next_id;
         readonly int instance_id = ++next_id;
         string object_name = "";
         internal bool destroyed;

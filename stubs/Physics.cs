@@ -13,10 +13,6 @@ namespace UnityEngine
 {
     public class PhysicMaterial : Object
     {
-        public float dynamicFriction = 0.6f;
-        public float staticFriction = 0.6f;
-        public float bounciness;
-
         public PhysicMaterial() { }
     }
 
@@ -30,8 +26,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        int m_Mask;
-
         // Unity's built-in layers, and the game's own "Platform" in the first user slot.
         static readonly string[] names =
         {
@@ -41,37 +35,10 @@ namespace UnityEngine
             "", "", "", "", "", "", "", "",
         };
 
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(names, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < names.Length ? names[layer] : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            if (layerNames == null) return 0;
-            foreach (var n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 
@@ -79,7 +46,6 @@ namespace UnityEngine
     {
         [SerializeField] float m_Mass = 1f;
         [SerializeField] float m_Drag;
-        [SerializeField] float m_AngularDrag = 0.05f;
         [SerializeField] bool m_UseGravity = true;
         [SerializeField] bool m_IsKinematic;
 
@@ -106,12 +72,6 @@ namespace UnityEngine
         {
             get { return m_Drag; }
             set { m_Drag = Mathf.Max(value, 0f); }
-        }
-
-        public float angularDrag
-        {
-            get { return m_AngularDrag; }
-            set { m_AngularDrag = Mathf.Max(value, 0f); }
         }
 
         public bool useGravity
@@ -238,13 +198,6 @@ namespace UnityEngine
             set { m_Material = value; }
         }
 
-        // Unity would instantiate a copy on first use; the stand-in shares the material.
-        public PhysicMaterial material
-        {
-            get { return m_Material; }
-            set { m_Material = value; }
-        }
-
         // The Rigidbody on this object or the nearest ancestor.
         public Rigidbody attachedRigidbody
         {
@@ -256,17 +209,6 @@ namespace UnityEngine
                     if (rb != null) return rb;
                 }
                 return null;
-            }
-        }
-
-        // World-space bounding box; empty while the collider is disabled or inactive, as in Unity.
-        public Bounds bounds
-        {
-            get
-            {
-                if (!Physics.IsLive(this)) return new Bounds(Vector3.zero, Vector3.zero);
-                UpdateShape();
-                return shape.bounds;
             }
         }
 
@@ -293,7 +235,6 @@ namespace UnityEngine
         [SerializeField] Vector3 m_Center = Vector3.zero;
         [SerializeField] float m_Radius = 0.5f;
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
         internal override void UpdateShape()
@@ -310,11 +251,8 @@ namespace UnityEngine
         [SerializeField] float m_Height = 2f;
         [SerializeField] int m_Direction = 1;
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public float radius { get { return m_Radius; } set { m_Radius = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
-        // The axis of the capsule in the object's space: 0 X, 1 Y, 2 Z.
-        public int direction { get { return m_Direction; } set { m_Direction = value; } }
 
         internal override void UpdateShape()
         {
@@ -334,34 +272,6 @@ namespace UnityEngine
             var c = t.TransformPoint(m_Center);
             var d = t.rotation * axis * half;
             SetSegment(c - d, c + d, r);
-        }
-    }
-
-    public class BoxCollider : Collider
-    {
-        [SerializeField] Vector3 m_Center = Vector3.zero;
-        [SerializeField] Vector3 m_Size = Vector3.one;
-
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-
-        internal override void UpdateShape()
-        {
-            var t = transform;
-            var s = t.lossyScale;
-            shape.kind = Shape.Box;
-            shape.center = t.TransformPoint(m_Center);
-            shape.rotation = t.rotation;
-            shape.half = new Vector3(Mathf.Abs(m_Size.x * s.x), Mathf.Abs(m_Size.y * s.y), Mathf.Abs(m_Size.z * s.z)) * 0.5f;
-            var r = shape.rotation;
-            var ax = r * new Vector3(shape.half.x, 0f, 0f);
-            var ay = r * new Vector3(0f, shape.half.y, 0f);
-            var az = r * new Vector3(0f, 0f, shape.half.z);
-            var e = new Vector3(
-                Mathf.Abs(ax.x) + Mathf.Abs(ay.x) + Mathf.Abs(az.x),
-                Mathf.Abs(ax.y) + Mathf.Abs(ay.y) + Mathf.Abs(az.y),
-                Mathf.Abs(ax.z) + Mathf.Abs(ay.z) + Mathf.Abs(az.z));
-            shape.bounds = new Bounds(shape.center, e * 2f);
         }
     }
 
@@ -472,19 +382,7 @@ namespace UnityEngine
 
         public Vector3 point { get { return m_Point; } set { m_Point = value; } }
         public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Collider collider { get { return m_Collider; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-
-        public Transform transform
-        {
-            get
-            {
-                if (m_Collider == null) return null;
-                var rb = m_Collider.attachedRigidbody;
-                return rb != null ? rb.transform : m_Collider.transform;
-            }
-        }
     }
 
     public struct ContactPoint
@@ -493,12 +391,8 @@ namespace UnityEngine
         internal Collider m_ThisCollider, m_OtherCollider;
         internal float m_Separation;
 
-        public Vector3 point { get { return m_Point; } }
         // Points out of the other collider, toward this one.
         public Vector3 normal { get { return m_Normal; } }
-        public Collider thisCollider { get { return m_ThisCollider; } }
-        public Collider otherCollider { get { return m_OtherCollider; } }
-        public float separation { get { return m_Separation; } }
     }
 
     public class Collision
@@ -509,35 +403,14 @@ namespace UnityEngine
 
         // The other collider, as seen from the script receiving the message.
         public Collider collider { get { return m_Collider; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-
-        public Transform transform
-        {
-            get
-            {
-                var rb = rigidbody;
-                return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
-        public GameObject gameObject
-        {
-            get
-            {
-                var rb = rigidbody;
-                return rb != null ? rb.gameObject : m_Collider != null ? m_Collider.gameObject : null;
-            }
-        }
 
         public ContactPoint[] contacts { get { return m_Contacts; } }
-        public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         static readonly Vector3 default_gravity = new Vector3(0f, -9.81f, 0f);
 

@@ -127,20 +127,6 @@ namespace UnityEngine
             return Current.ints.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            var s = Current;
-            Forget(s, key);
-            s.floats[key] = value;
-            Write();
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            float v;
-            return Current.floats.TryGetValue(key, out v) ? v : defaultValue;
-        }
-
         public static void SetString(string key, string value)
         {
             var s = Current;
@@ -154,29 +140,6 @@ namespace UnityEngine
             string v;
             return Current.strings.TryGetValue(key, out v) ? v : defaultValue;
         }
-
-        public static bool HasKey(string key)
-        {
-            var s = Current;
-            return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Forget(Current, key);
-            Write();
-        }
-
-        public static void DeleteAll()
-        {
-            var s = Current;
-            s.ints.Clear();
-            s.floats.Clear();
-            s.strings.Clear();
-            Write();
-        }
-
-        public static void Save() { Write(); }
     }
 
     // Over the fields Unity's serializer would take: public or [SerializeField], not

@@ -23,51 +23,16 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        static readonly int color_id = Shader.PropertyToID("_Color");
-
         readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material() { }
-
-        public Material(Material source)
-        {
-            name = source.name;
-            colors = new Dictionary<int, Color>(source.colors);
-            floats = new Dictionary<int, float>(source.floats);
-            keywords = new HashSet<string>(source.keywords);
-        }
-
-        public Color color { get { return GetColor(color_id); } set { SetColor(color_id, value); } }
 
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 
         public void SetColor(int nameID, Color value) { colors[nameID] = value; }
 
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-
-        public Color GetColor(int nameID)
-        {
-            Color c;
-            return colors.TryGetValue(nameID, out c) ? c : Color.clear;
-        }
-
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-
-        public void SetFloat(int nameID, float value) { floats[nameID] = value; }
-
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-
-        public float GetFloat(int nameID)
-        {
-            float f;
-            return floats.TryGetValue(nameID, out f) ? f : 0f;
-        }
-
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
     }
 
     public class Light : Behaviour
@@ -104,8 +69,7 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceCamera
     }
 
     [RequireComponent(typeof(RectTransform))]

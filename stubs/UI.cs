@@ -22,10 +22,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { Listeners.Add(call); }
 
-        public void RemoveListener(UnityAction call) { Listeners.Remove(call); }
-
-        public void RemoveAllListeners() { Listeners.Clear(); }
-
         public void Invoke()
         {
             foreach (var call in Listeners.ToArray()) call();
@@ -41,10 +37,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
 
-        public void RemoveListener(UnityAction<T0> call) { Listeners.Remove(call); }
-
-        public void RemoveAllListeners() { Listeners.Clear(); }
-
         public void Invoke(T0 arg0)
         {
             foreach (var call in Listeners.ToArray()) call(arg0);
@@ -59,13 +51,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : Behaviour
     {
-        [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
-
-        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-
-        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
     }
 
@@ -116,10 +101,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
-
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 
         // Setting a value clamps it; onValueChanged fires only when the value changes.
         public virtual float value { get { return m_Value; } set { Set(value); } }
@@ -194,6 +175,5 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
-        public Vector2 delta { get; set; }
     }
 }

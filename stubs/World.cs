@@ -39,6 +39,7 @@ namespace UnityEngine
             invokes.Clear();
             to_destroy.Clear();
             building = 0;
+            Object.next_id = 0;
         }
 
         // ---- messages ----

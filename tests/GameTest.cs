@@ -47,4 +47,33 @@ public abstract class GameTest : IDisposable
     {
         Program.Start();
     }
+
+    protected static GameplayMCState State { get { return Find<GameplayMCState>(); } }
+
+    // Runs frame by frame until the condition holds, at most the given simulated seconds.
+    protected static bool Until(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += 1f / Host.FrameRate)
+        {
+            if (condition()) return true;
+            Host.Run(1f / Host.FrameRate);
+        }
+        return condition();
+    }
+
+    // Plays as a player would: holds to run, and in the air lets go once the runner has spun
+    // the given flips, holding again after landing; until the condition holds.
+    protected static bool Play(int flips, Func<bool> condition, float seconds = 60f)
+    {
+        var state = State;
+        bool holding = false;
+        return Until(() =>
+        {
+            if (condition()) return true;
+            bool hold = !state.IsFlying || state.flip_combo < flips;
+            if (hold != holding) Do(hold ? "hold" : "release");
+            holding = hold;
+            return false;
+        }, seconds);
+    }
 }
