@@ -154,9 +154,11 @@ public static class GameScenes
         var go = Obj(name, group);
         go.layer = LayerMask.NameToLayer("Ignore Raycast");
         go.transform.localPosition = new Vector3(0f, GroundHeight(z, start) + 1.5f, z);
-        var collider = go.AddComponent<SphereCollider>();
-        collider.isTrigger = true;
-        collider.radius = 2.5f;
+        if (boost)
+            go.AddComponent<BoxCollider>().size = new Vector3(6f, 3f, 4f);
+        else
+            go.AddComponent<SphereCollider>().radius = 2.5f;
+        go.GetComponent<Collider>().isTrigger = true;
         var item = go.AddComponent<GameplayItem>();
         item.anim = go.AddComponent<Animator>();
         item.feature_boost = boost;

@@ -275,6 +275,33 @@ namespace UnityEngine
         }
     }
 
+    public class BoxCollider : Collider
+    {
+        [SerializeField] Vector3 m_Center = Vector3.zero;
+        [SerializeField] Vector3 m_Size = Vector3.one;
+
+        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
+
+        internal override void UpdateShape()
+        {
+            var t = transform;
+            var s = t.lossyScale;
+            shape.kind = Shape.Box;
+            shape.center = t.TransformPoint(m_Center);
+            shape.rotation = t.rotation;
+            shape.half = new Vector3(Mathf.Abs(m_Size.x * s.x), Mathf.Abs(m_Size.y * s.y), Mathf.Abs(m_Size.z * s.z)) * 0.5f;
+            var r = shape.rotation;
+            var ax = r * new Vector3(shape.half.x, 0f, 0f);
+            var ay = r * new Vector3(0f, shape.half.y, 0f);
+            var az = r * new Vector3(0f, 0f, shape.half.z);
+            var e = new Vector3(
+                Mathf.Abs(ax.x) + Mathf.Abs(ay.x) + Mathf.Abs(az.x),
+                Mathf.Abs(ax.y) + Mathf.Abs(ay.y) + Mathf.Abs(az.y),
+                Mathf.Abs(ax.z) + Mathf.Abs(ay.z) + Mathf.Abs(az.z));
+            shape.bounds = new Bounds(shape.center, e * 2f);
+        }
+    }
+
     public class MeshCollider : Collider
     {
         [SerializeField] Mesh m_Mesh;

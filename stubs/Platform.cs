@@ -174,36 +174,18 @@ namespace UnityEngine
                 ReadObject(doc.RootElement, objectToOverwrite);
         }
 
+        // The serialized fields, less references to engine objects.
         static List<FieldInfo> Fields(Type type)
         {
             List<FieldInfo> list;
             if (field_cache.TryGetValue(type, out list)) return list;
-            var chain = new List<Type>();
-            for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) chain.Insert(0, t);
-            list = new List<FieldInfo>();
-            foreach (var t in chain)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute))
-                        && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsJsonType(f.FieldType))
-                        list.Add(f);
+            list = Serializer.Fields(type).FindAll(f =>
+            {
+                var t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+                return !typeof(Object).IsAssignableFrom(t);
+            });
             field_cache[type] = list;
             return list;
-        }
-
-        static bool IsJsonType(Type t)
-        {
-            if (t.IsArray) return t.GetArrayRank() == 1 && IsElement(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsElement(t.GetGenericArguments()[0]);
-            return IsElement(t);
-        }
-
-        static bool IsElement(Type t)
-        {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
-            if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
-            if (t.IsArray || t.IsGenericType || t.IsInterface || t.IsAbstract || t.IsPointer) return false;
-            if (t.IsValueType && t.Assembly == typeof(Object).Assembly) return true;
-            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         // ---- writing ----

@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<Type, List<FieldInfo>> fields = new Dictionary<Type, List<FieldInfo>>();
 
-        static List<FieldInfo> Fields(Type type)
+        internal static List<FieldInfo> Fields(Type type)
         {
             List<FieldInfo> list;
             if (fields.TryGetValue(type, out list)) return list;
