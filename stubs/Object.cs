@@ -188,7 +188,6 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
@@ -209,8 +208,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) World.OnEnabledChanged(mb);
             }
         }
-
-        public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -218,12 +215,6 @@ namespace UnityEngine
         internal bool awoken, started, on_enabled;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return World.StartCoroutine(this, routine); }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = World.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
 
         public void StopCoroutine(Coroutine routine) { World.StopCoroutines(this, c => c == routine); }
 

@@ -67,9 +67,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
 
         public string name { get { return data == null ? null : data.name; } }
-        public string path { get { return data == null ? null : data.path; } }
-        public int buildIndex { get { return data == null ? -1 : data.build_index; } }
-        public bool isLoaded { get { return data != null && SceneData.loaded.Contains(data); } }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -96,8 +93,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount { get { return SceneData.loaded.Count; } }
 
         public static Scene GetSceneAt(int index) { return new Scene(SceneData.loaded[index]); }
-
-        public static Scene GetActiveScene() { return new Scene(SceneData.loaded.Count > 0 ? SceneData.loaded[0] : null); }
 
         public static void LoadScene(int sceneBuildIndex)
         {

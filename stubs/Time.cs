@@ -24,10 +24,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return fixed_time; } }
         public static float fixedUnscaledDeltaTime { get; private set; } = 0.02f;
         public static float timeSinceLevelLoad { get { return time - level_load_time; } }
-        public static int frameCount { get { return World.frame; } }
 
         internal static void Reset()
         {

@@ -56,10 +56,6 @@ namespace UnityEngine
 
         public Transform root { get { return parent_transform == null ? this : parent_transform.root; } }
 
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
-
         public int GetSiblingIndex() { return parent_transform == null ? 0 : parent_transform.children.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
@@ -67,16 +63,6 @@ namespace UnityEngine
             if (parent_transform == null) return;
             parent_transform.children.Remove(this);
             parent_transform.children.Insert(Mathf.Clamp(index, 0, parent_transform.children.Count), this);
-        }
-
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
-        public Transform Find(string n)
-        {
-            foreach (var c in children) if (c.name == n) return c;
-            return null;
         }
 
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
@@ -110,10 +96,6 @@ namespace UnityEngine
             get { return parent_transform == null ? localScale : Vector3.Scale(parent_transform.lossyScale, localScale); }
         }
 
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             var local = localPosition + localRotation * Vector3.Scale(localScale, p);
@@ -127,28 +109,17 @@ namespace UnityEngine
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             var d = worldPosition - position;
             if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-        public void Translate(Vector3 translation) { position += rotation * translation; }
     }
 
     public class RectTransform : Transform
     {
         public Vector2 anchorMin = Vector2.zero;
         public Vector2 anchorMax = Vector2.one;
-        public Vector2 anchoredPosition = Vector2.zero;
         public Vector2 sizeDelta = Vector2.zero;
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
 

@@ -57,8 +57,11 @@ public class LandingTests : GameTest
         Do("release");
         Wait(0.3f);
         Assert.True(Time.timeScale < 1f);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<GameplayRagdoll>());
+        var ragdoll = Assert.Single(UnityEngine.Object.FindObjectsOfType<GameplayRagdoll>()).root_body;
+        var fall_from = ragdoll.position.y;
         Wait(2.5f);
+        Assert.True(ragdoll.position.y < fall_from);
+        Assert.InRange(ragdoll.velocity.y, -5f, 5f);
         Assert.StartsWith("popup_result_show", Find<GameplayMarkerGameover>().anim.currentStateName);
         var reward = Find<UIIngameGameoverDoubleReward>();
         Assert.NotEqual("Show", reward.anim.currentStateName);

@@ -22,6 +22,9 @@ public class RunTests : GameTest
         Assert.True(state.stamina < state.max_stamina);
         Assert.True(state.distance > 50);
         Assert.Equal(Mathf.FloorToInt(state.distance).ToString(), Find<UIIngameScore>().text_score.text);
+        RaycastHit ground;
+        Assert.True(Physics.Raycast(state.mc_body.position, Vector3.down, out ground));
+        Assert.Equal(ground.point.y, state.GetMCLevelPos().y, 2);
         var level = UnityEngine.SceneManagement.SceneManager.GetSceneAt(1);
         var detail = level.GetRootGameObjects()[0].GetComponent<GameplayLevelDetail>();
         var ambient = RenderSettings.ambientLight;
@@ -45,6 +48,8 @@ public class RunTests : GameTest
         ToMenu();
         UnityEngine.Random.InitState(3);
         var stage = Find<GameplayEndlessStage>();
+        Assert.Equal(6, stage.gen_platforms.Count);
+        Assert.All(stage.gen_platforms, p => Assert.Same(p.transform, p.mesh_ground.transform.parent));
         var queued = new List<GameplayPlatform>();
         stage.hook_new_playform_queued += () => queued.Add(stage.last_platform);
         Assert.True(Play(1, () => State.isGameover));
