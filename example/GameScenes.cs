@@ -56,11 +56,6 @@ public static class GameScenes
         return b;
     }
 
-    static Slider SliderNamed(Transform parent, string name)
-    {
-        return Child<Slider>(parent, name);
-    }
-
     static AudioWrapper Sound(Transform parent, string name, bool sfx = true)
     {
         var a = Child<AudioWrapper>(parent, name);
@@ -208,11 +203,6 @@ public static class GameScenes
     }
 
     // ---- Main ----
-    static Animator Panel(Transform parent, string name)
-    {
-        return Child<Animator>(parent, name);
-    }
-
     static GameplayCameraControl.Preset Preset(GameplayCameraControl.Preset p, Vector3 pos, Vector3 angle, float fov)
     {
         p.local_pos = pos;
@@ -394,7 +384,7 @@ public static class GameScenes
 
         var slowmotion = canvas.AddComponent<GameplayGameoverSlowmotion>();
         slowmotion.state = state;
-        slowmotion.ui_anim = Panel(ui, "GameoverFlash");
+        slowmotion.ui_anim = Child<Animator>(ui, "GameoverFlash");
 
         var interaction = Child<UIIngameInteraction>(ui, "PlayArea");
         interaction.gameObject.AddComponent<Image>();
@@ -446,7 +436,7 @@ public static class GameScenes
         gameover.state = state;
         gameover.ui_iap = iap;
         gameover.anim = gameover.gameObject.AddComponent<Animator>();
-        gameover.anim_fade = Panel(ui, "Fade");
+        gameover.anim_fade = Child<Animator>(ui, "Fade");
         gameover.text_distance_reward = Label(Obj("RewardRow", gameover.transform).AddComponent<RectTransform>(), "DistanceReward");
         gameover.text_distance_reward_2 = Label(Obj("RewardRow2", gameover.transform).AddComponent<RectTransform>(), "DistanceReward2");
         gameover.marker_double_reward = Obj("MarkerDoubleReward", gameover.transform);
@@ -489,7 +479,7 @@ public static class GameScenes
         ButtonTo(offline.transform, "OfflineConfirm", offline.ConfirmReceiveOfflineEarning);
 
         var credit = Child<UICredit>(ui, "Credit");
-        credit.anim = Panel(credit.transform, "CreditsPanel");
+        credit.anim = Child<Animator>(credit.transform, "CreditsPanel");
         Label(credit.anim.transform, "CreditsText", "Made by the Flip Runner team");
         ButtonTo(credit.anim.transform, "CreditsClose", credit.FuncClose);
 
@@ -497,8 +487,8 @@ public static class GameScenes
         setting.anim = setting.gameObject.AddComponent<Animator>();
         setting.ui_credit = credit;
         setting.ui_iap = iap;
-        setting.slider_sound = SliderNamed(setting.transform, "Sound");
-        setting.slider_vibrate = SliderNamed(setting.transform, "Vibrate");
+        setting.slider_sound = Child<Slider>(setting.transform, "Sound");
+        setting.slider_vibrate = Child<Slider>(setting.transform, "Vibrate");
         setting.marker_button_purchase_noads = Obj("MarkerPurchase", setting.transform);
         ButtonTo(setting.transform, "SettingsPurchase", setting.PurchaseNoAds);
         ButtonTo(setting.transform, "SettingsRestore", setting.RestoreNoAds);
@@ -510,9 +500,9 @@ public static class GameScenes
         tutorial.state = state;
         tutorial.control = control;
         tutorial.ui_interaction = interaction;
-        tutorial.marker_hold_to_run = Panel(tutorial.transform, "HoldToRun");
-        tutorial.marker_hold_to_spin = Panel(tutorial.transform, "HoldToSpin");
-        tutorial.marker_release_tap = Panel(tutorial.transform, "ReleaseTap");
+        tutorial.marker_hold_to_run = Child<Animator>(tutorial.transform, "HoldToRun");
+        tutorial.marker_hold_to_spin = Child<Animator>(tutorial.transform, "HoldToSpin");
+        tutorial.marker_release_tap = Child<Animator>(tutorial.transform, "ReleaseTap");
         tutorial.marker_hold_to_run.updateMode = tutorial.marker_hold_to_spin.updateMode = tutorial.marker_release_tap.updateMode = AnimatorUpdateMode.UnscaledTime;
         tutorial.marker_covers = new[] { Obj("Cover", tutorial.transform) };
         tutorial.hidden_user_interfaces = new[] { settings_button.gameObject };

@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static void Destroy(Object obj, float t = 0f) { World.Destroy(obj, t); }
+        public static void Destroy(Object obj) { World.Destroy(obj); }
 
         public static void DestroyImmediate(Object obj) { World.DestroyNow(obj); }
 

@@ -153,21 +153,10 @@ namespace UnityEngine
         }
 
         // ---- destroy ----
-        internal static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj)
         {
             if (ReferenceEquals(obj, null)) return;
-            if (t > 0f)
-            {
-                var holder = behaviours.Find(b => Live(b));
-                if (holder != null) { StartCoroutine(holder, DestroyLater(obj, t)); return; }
-            }
             if (!to_destroy.Contains(obj)) to_destroy.Add(obj);
-        }
-
-        static IEnumerator DestroyLater(Object obj, float t)
-        {
-            yield return new WaitForSeconds(t);
-            Destroy(obj, 0f);
         }
 
         internal static void DestroyNow(Object obj)
