@@ -111,7 +111,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { floats[name] = value; }
 
-        // No controller consumes triggers here, so a set trigger stays set (GetBool reads it).
+        // No controller consumes triggers here, so a set trigger stays set.
         public void SetTrigger(string name) { bools[name] = true; }
 
         void Advance()

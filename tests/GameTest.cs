@@ -36,11 +36,15 @@ public abstract class GameTest : IDisposable
 
     protected static GameplayUserData.Data Data { get { return GameplayUserData.InstanceData; } }
 
-    // Loads up to the main menu, with the tutorial already done unless asked for.
-    protected static void ToMenu(bool tutorial = false)
+    // Loads up to the main menu, with the tutorial already done unless asked for. GameplayMain
+    // seeds Random from the clock; seeding again before the level's platforms are picked, half a
+    // second after Main starts, makes the run repeatable.
+    protected static void ToMenu(bool tutorial = false, int seed = 1)
     {
         UITutorial.TutorialCompleted = !tutorial;
-        Wait(6);
+        Until(() => Find<GameplayMain>() != null, 6);
+        UnityEngine.Random.InitState(seed);
+        Wait(5);
     }
 
     protected static void Restart()

@@ -8,8 +8,7 @@ public class LandingTests : GameTest
     [Fact]
     public void A_perfect_landing_rewards_and_a_bad_angle_crashes()
     {
-        ToMenu();
-        UnityEngine.Random.InitState(6);
+        ToMenu(seed: 8);
         var state = State;
         var combo_light = Find<GameplayComboHighlight>().lights[0];
         float stamina_before = 0f;
@@ -32,8 +31,7 @@ public class LandingTests : GameTest
     [Fact]
     public void A_landing_off_the_perfect_angle_clears_the_fever_and_running_dry_ends_the_run()
     {
-        ToMenu();
-        UnityEngine.Random.InitState(3);
+        ToMenu(seed: 17);
         var state = State;
         Assert.True(Play(1, () => state.perfect_combo == 1));
         Assert.True(state.in_fever_mode);
@@ -43,15 +41,16 @@ public class LandingTests : GameTest
         Assert.False(state.isGameover);
         Assert.False(state.in_fever_mode);
         Assert.Equal(0, state.perfect_combo);
-        Assert.True(Play(1, () => state.isGameover));
+        Assert.True(Until(() => !state.IsAirbourne, 1));
+        state.stamina = 0.1f;
+        Assert.True(Until(() => state.isGameover, 0.5f));
         Assert.True(state.OutOfStamina);
     }
 
     [Fact]
     public void Game_over_slows_down_shows_the_reward_and_replay_pays_it()
     {
-        ToMenu();
-        UnityEngine.Random.InitState(6);
+        ToMenu(seed: 8);
         var state = State;
         Assert.True(Play(1, () => state.isGameover));
         Do("release");

@@ -9,7 +9,6 @@ public class RunTests : GameTest
     public void Holding_runs_the_runner_over_platforms_from_the_level_pool()
     {
         ToMenu();
-        UnityEngine.Random.InitState(6);
         var state = State;
         var marker = Find<GameplayMarkerHighscore>();
         var stage = Find<GameplayEndlessStage>();
@@ -46,7 +45,6 @@ public class RunTests : GameTest
     public void Old_platforms_go_back_to_the_pool_and_come_again()
     {
         ToMenu();
-        UnityEngine.Random.InitState(3);
         var stage = Find<GameplayEndlessStage>();
         Assert.Equal(6, stage.gen_platforms.Count);
         Assert.All(stage.gen_platforms, p => Assert.Same(p.transform, p.mesh_ground.transform.parent));
