@@ -46,7 +46,8 @@ public static class Program
                 Host.Run(number);
                 return true;
             case "hold":
-                Host.Press();
+                if (PopupShown()) Console.WriteLine("the touch landed on the popup");
+                else Host.Press();
                 return true;
             case "release":
                 Host.Release();
@@ -84,7 +85,7 @@ public static class Program
     {
         foreach (var button in UnityEngine.Object.FindObjectsOfType<Button>())
         {
-            if (button.name != name || !button.IsInteractable()) continue;
+            if (button.name != name || !button.IsInteractable() || !OnScreen(button)) continue;
             button.onClick.Invoke();
             return;
         }
@@ -95,11 +96,31 @@ public static class Program
     {
         foreach (var slider in UnityEngine.Object.FindObjectsOfType<Slider>())
         {
-            if (slider.name != name || !slider.IsInteractable()) continue;
+            if (slider.name != name || !slider.IsInteractable() || !OnScreen(slider)) continue;
             slider.value = value;
             return;
         }
         Console.WriteLine("no active slider named " + name);
+    }
+
+    // The offline earnings popup, the settings panel or the credits cover the play area.
+    static bool PopupShown()
+    {
+        var offline = UnityEngine.Object.FindObjectOfType<UIOfflineEarning>();
+        if (offline == null) return false;
+        return offline.IsShowing || UnityEngine.Object.FindObjectOfType<UISetting>().anim.currentStateName == "Show"
+            || UnityEngine.Object.FindObjectOfType<UICredit>().anim.gameObject.activeInHierarchy;
+    }
+
+    // A panel's Hide or Clear animation takes its controls off the screen.
+    static bool OnScreen(Component control)
+    {
+        for (var t = control.transform; t != null; t = t.parent)
+        {
+            var anim = t.GetComponent<Animator>();
+            if (anim != null && (anim.currentStateName == "Hide" || anim.currentStateName == "Clear")) return false;
+        }
+        return true;
     }
 
     static string Anim(string label, Animator anim)
