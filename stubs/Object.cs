@@ -1,6 +1,6 @@
 // Stand-in for Unity's object model (UnityEngine.Object, GameObject, Component, Behaviour,
 // MonoBehaviour, ScriptableObject and the inspector attributes). Own code, written from what
-// the scripts call: Unity's null, delayed Destroy, Instantiate cloning a GameObject tree,
+// the scripts call: Unity's null, end-of-frame Destroy, Instantiate cloning a GameObject tree,
 // FindObjectOfType(s), DontDestroyOnLoad and serialized defaults on AddComponent.
 using System;
 using System.Collections;
