@@ -16,7 +16,7 @@ public class GameplayCameraSet : MonoBehaviour
 	{
 		get {
 			if (current_camera != null) {
-				return default_camera;
+				return current_camera;
 			}
 			return null;
 		}
@@ -55,8 +55,8 @@ public class GameplayCameraSet : MonoBehaviour
 
 	IEnumerator CoShake(float magnitude, float duration, float falloff_ratio)
 	{
-		for (float f = 0; f < shake_duration; f += Time.unscaledDeltaTime) {
-			float t = (1 - Mathf.InverseLerp(0, shake_duration, f));
+		for (float f = 0; f < duration; f += Time.unscaledDeltaTime) {
+			float t = (1 - Mathf.InverseLerp(0, duration, f));
 			t = Mathf.Pow(t, falloff_ratio);
 
 			current_camera.transform.localPosition = UnityEngine.Random.onUnitSphere * magnitude * t;

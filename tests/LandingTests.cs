@@ -8,7 +8,7 @@ public class LandingTests : GameTest
     [Fact]
     public void A_perfect_landing_rewards_and_a_bad_angle_crashes()
     {
-        ToMenu(seed: 8);
+        ToMenu(seed: 13);
         var state = State;
         var combo_light = Find<GameplayComboHighlight>().lights[0];
         float stamina_before = 0f;
@@ -31,7 +31,7 @@ public class LandingTests : GameTest
     [Fact]
     public void A_landing_off_the_perfect_angle_clears_the_fever_and_running_dry_ends_the_run()
     {
-        ToMenu(seed: 17);
+        ToMenu(seed: 5);
         var state = State;
         Assert.True(Play(1, () => state.perfect_combo == 1));
         Assert.True(state.in_fever_mode);
