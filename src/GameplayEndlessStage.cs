@@ -139,7 +139,8 @@ public class GameplayEndlessStage : MonoBehaviour
             if (start_platform == null)
             {
                 start_platform = platform_pools.Find((p) => p.is_start_platform);
-                this.map_platform_to_level_detail[start_platform] = level_detail;
+                if (start_platform != null)
+                    this.map_platform_to_level_detail[start_platform] = level_detail;
             }
 
             foreach (var p in platform_pools)
@@ -229,7 +230,8 @@ public class GameplayEndlessStage : MonoBehaviour
             {
                 var pool = this.level_platform_pools[this.current_pool_index];
                 var platform = pool.PopRandom();
-                this.QueueNewPlatform(platform, pool);
+                if (platform != null)
+                    this.QueueNewPlatform(platform, pool);
 
                 // count how many platform have been queued in current stage
                 ++this.current_platform_index;
@@ -240,7 +242,7 @@ public class GameplayEndlessStage : MonoBehaviour
                 }
             }
 
-            if (pos.z > this.platforms_queue.Peek().transform.position.z + 240f)
+            if (this.platforms_queue.Count > 0 && pos.z > this.platforms_queue.Peek().transform.position.z + 240f)
                 this.RemoveOldestPlatform();
         }
 

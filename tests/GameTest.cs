@@ -38,11 +38,13 @@ public abstract class GameTest : IDisposable
 
     // Loads up to the main menu, with the tutorial already done unless asked for. GameplayMain
     // seeds Random from the clock; seeding again before the level's platforms are picked, half a
-    // second after Main starts, makes the run repeatable.
-    protected static void ToMenu(bool tutorial = false, int seed = 1)
+    // second after Main starts, makes the run repeatable. The level's platforms can be changed
+    // before then.
+    protected static void ToMenu(bool tutorial = false, int seed = 1, Action<GameplayPlatform[]> level = null)
     {
         UITutorial.TutorialCompleted = !tutorial;
         Until(() => Find<GameplayMain>() != null, 6);
+        if (level != null) level(Find<GameplayLevelDetail>().GetComponentsInChildren<GameplayPlatform>(true));
         UnityEngine.Random.InitState(seed);
         Wait(5);
     }

@@ -61,6 +61,26 @@ public class RunTests : GameTest
     }
 
     [Fact]
+    public void A_level_without_a_start_platform_or_without_pool_platforms_still_runs()
+    {
+        ToMenu(level: platforms => platforms[0].is_start_platform = false);
+        var level = Find<GameplayLevelDetail>().gameObject.scene;
+        var stage = Find<GameplayEndlessStage>();
+        var queued = new List<GameplayPlatform>();
+        stage.hook_new_playform_queued += () => queued.Add(stage.last_platform);
+        Do("hold");
+        Wait(3);
+        Assert.Contains(queued, p => p.gameObject.scene.name == level.name);
+
+        Restart();
+        ToMenu(level: platforms => Array.ForEach(platforms, p => { if (!p.is_start_platform) UnityEngine.Object.Destroy(p.gameObject); }));
+        Do("hold");
+        Wait(3);
+        Assert.True(State.distance > 50);
+        Assert.DoesNotContain("Exception", output.ToString());
+    }
+
+    [Fact]
     public void A_lip_launches_the_runner_and_holding_spins_it_for_flip_coins()
     {
         ToMenu();
