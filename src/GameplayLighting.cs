@@ -149,6 +149,9 @@ public class GameplayLighting : MonoBehaviour
 
         var target_setting = preset.setting;
 
+        if (this.co_lerp_to_setting != null)
+            StopCoroutine(this.co_lerp_to_setting);
+
         if (duration <= 0)
         {
             this.setting = JsonUtility.FromJson<Setting>(JsonUtility.ToJson(target_setting));
@@ -156,9 +159,6 @@ public class GameplayLighting : MonoBehaviour
             this.SyncLighting();
             return;
         }
-
-        if (this.co_lerp_to_setting != null)
-            StopCoroutine(this.co_lerp_to_setting);
 
         this.co_lerp_to_setting = StartCoroutine(this.CoLerpToPreset(target_setting, duration));
     }
@@ -171,7 +171,7 @@ public class GameplayLighting : MonoBehaviour
 
         while (timer < 1)
         {
-            timer += Time.deltaTime;
+            timer += Time.deltaTime / duration;
 
             this.setting.set_color = Color.Lerp(from_setting.set_color, to_setting.set_color, timer);
             this.setting.noon_color = Color.Lerp(from_setting.noon_color, to_setting.noon_color, timer);
@@ -189,8 +189,6 @@ public class GameplayLighting : MonoBehaviour
             this.setting.max_bonus_exposure_rate = Mathf.Lerp(from_setting.max_bonus_exposure_rate, to_setting.max_bonus_exposure_rate, timer);
 
             yield return true;
-
-            timer += Time.deltaTime / duration;
         }
 
         this.co_lerp_to_setting = null;
