@@ -162,9 +162,9 @@ public class GameplayMCState : MonoBehaviour
         this.completed_current_stage = false;
         this.transitioning_between_stages = false;
         this.current_lane = 0;
+        this.respawn_position = this.base_position;
         this.RestartRespawn();
         this.distance = 0f;  //only do this on restart
-        this.respawn_position = this.mc_body.position;
 
         this.stage.Respawn();
         this.mc_body.position = this.base_position;
@@ -196,11 +196,12 @@ public class GameplayMCState : MonoBehaviour
         this.ClearPerfectCombo();
         this.stamina = this.max_stamina;
 
+        int lane = 0;
         if (this.respawn_position.x < -1f)
-            this.current_lane = -1;
+            lane = -1;
         if (this.respawn_position.x > 1f)
-            this.current_lane = 1;
-        this.SetCurrentLane(this.current_lane);
+            lane = 1;
+        this.SetCurrentLane(lane);
 
         if (this.hook_mc_respawned != null) this.hook_mc_respawned();
     }
@@ -289,6 +290,7 @@ public class GameplayMCState : MonoBehaviour
             {
                 bool new_landing_trigger = new_platform != this.interacting_platform;
                 this.interacting_platform = new_platform;
+                this.interacting_platform_is_complete_platform = new_platform.stage != null && new_platform == new_platform.stage.last_platform;
                 if (new_landing_trigger)
                 {
                     this.hook_enter_new_platform();
