@@ -138,6 +138,10 @@ public class GameplayComboHighlight : MonoBehaviour
 			current_ground_color = target_ground_color;
 			current_fog_color = target_fog_color;
 		}
+
+		RenderSettings.ambientLight = current_ambient_color;
+		RenderSettings.fogColor = current_fog_color;
+		skybox_material.SetColor("_GroundColor", current_ground_color);
 	}
 
 	Color SqrtColor(Color c)

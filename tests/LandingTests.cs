@@ -20,6 +20,8 @@ public class LandingTests : GameTest
         Assert.True(state.stamina > stamina_before);
         Assert.Contains("Vibrate", output.ToString());
         Assert.NotEqual(Vector3.zero, Find<GameplayCameraSet>().cam.transform.localPosition);
+        var tier = Find<GameplayComboHighlight>().lighting_tiers[0];
+        Assert.True(Until(() => Mathf.Abs(RenderSettings.ambientLight.g - tier.ambient_color.g) < 0.01f, 1.5f));
         Wait(1.5f);
         Assert.Equal(1.5f, combo_light.intensity, 2);
 
