@@ -492,7 +492,7 @@ public class GameplayCameraControl : MonoBehaviour
 
 	IEnumerator StateHill()
 	{
-		SetCameraPreset(complete_cam);
+		SetCameraPreset(hill_cam);
 		yield return true;
 	}
 
