@@ -116,7 +116,7 @@ public class GameplayPlatform : MonoBehaviour
     {
         float reveal_duration = 2f;
         Vector3 from_pos = this.base_position;
-        Vector3 to_pos = this.base_position;
+        Vector3 to_pos = this.base_position + (Vector3.down * 40f);
         this.MaterialToFade();
         for (float t = 0f; t < reveal_duration; t += Time.deltaTime)
         {
@@ -212,6 +212,7 @@ public class GameplayPlatform : MonoBehaviour
         }
         Bounds bounds = this.GetBounds();
         Vector3 start = bounds.min;
+        start.x = bounds.center.x;
         start.y = bounds.max.y;
         start.z += 0.1f;
         RaycastHit[] hits = Physics.RaycastAll(start, Vector3.down, bounds.size.y);

@@ -439,7 +439,7 @@ public class GameplayStage : MonoBehaviour
 
         landing_point.x = transform.position.x;
 
-        return false;
+        return true;
     }
 
     public void GetNextLandingPoint( Vector3 pos, ref Vector3 landing_point )
