@@ -117,7 +117,11 @@ public class GameplayMCControl : MonoBehaviour
 	}
 	void OnMCStartMoving()
 	{
-		acc_ratio = GameplayUserData.Instance.CalculateAccelerationRate();
+		acc_ratio = 0.5f;
+		if(GameplayUserData.Instance != null)
+		{
+			acc_ratio = GameplayUserData.Instance.CalculateAccelerationRate();
+		}
 	}
 	bool InputEnabled()
 	{
@@ -472,7 +476,7 @@ public class GameplayMCControl : MonoBehaviour
 	void StartWarmupDamping()
 	{
 		StopCoroutine("CoWarmupDamping");
-		StartCoroutine(CoWarmupDamping());
+		StartCoroutine("CoWarmupDamping");
 	}
 	System.Collections.IEnumerator CoWarmupDamping()
 	{

@@ -216,6 +216,8 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return World.StartCoroutine(this, routine); }
 
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)World.FindMethod(GetType(), methodName).Invoke(this, null)); }
+
         public void StopCoroutine(Coroutine routine) { World.StopCoroutines(this, c => c == routine); }
 
         public void StopCoroutine(IEnumerator routine) { World.StopCoroutines(this, c => c.root == routine); }
