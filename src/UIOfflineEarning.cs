@@ -118,6 +118,7 @@ public class UIOfflineEarning : MonoBehaviour
         if (!group_view_ads.activeSelf && openad.video_reward_loaded)
         {
             group_view_ads.SetActive(true);
+            button_view_ads.interactable = true;
         }
     }
 

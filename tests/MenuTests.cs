@@ -95,6 +95,20 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void The_offline_ad_button_works_once_the_video_loads_after_the_popup_shows()
+    {
+        FileUtils.SaveToFile(new GameplayUserData.Data { recent_active_timestamp = DateTime.Now.AddHours(-2).Ticks }, "SAVE_DATA");
+        Restart();
+        Find<OpenadManager>().load_seconds = 10f;
+        ToMenu();
+        Assert.False(Find<UIOfflineEarning>().group_view_ads.activeSelf);
+        Wait(6);
+        Do("click OfflineAds");
+        Wait(4);
+        Assert.Equal(120, Data.coins);
+    }
+
+    [Fact]
     public void Settings_pause_the_game_keep_sound_and_vibration_and_show_credits()
     {
         ToMenu();
