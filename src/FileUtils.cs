@@ -9,7 +9,7 @@ public static class FileUtils {
 
 		if(File.Exists(path)) {
 			BinaryFormatter bf = new BinaryFormatter();
-			FileStream fs = File.Open(path, FileMode.Open);
+			using FileStream fs = File.Open(path, FileMode.Open);
 			
 			obj = (T) bf.Deserialize(fs);
 			fs.Close();
@@ -24,7 +24,7 @@ public static class FileUtils {
 		var path = Path.Combine(Application.persistentDataPath, filePath);
 		if(obj.GetType().IsSerializable) {
 			BinaryFormatter bf = new BinaryFormatter();
-			FileStream fs = File.Open(path, FileMode.OpenOrCreate);
+			using FileStream fs = File.Open(path, FileMode.Create);
 
 			bf.Serialize(fs, obj);
 			fs.Flush();
