@@ -12,7 +12,7 @@ public static class ListExtensions {
 
 	public static void Shuffle<T>(this List<T> this_list) {
 		for (int i = 0; i < this_list.Count - 1; i++) {
-			int j = UnityEngine.Random.Range(i + 1, this_list.Count);
+			int j = UnityEngine.Random.Range(i, this_list.Count);
 			T temp = this_list[i];
 			this_list[i] = this_list[j];
 			this_list[j] = temp;
