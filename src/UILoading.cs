@@ -157,6 +157,6 @@ public class UILoading : MonoBehaviour
             PlayerPrefs.SetString("RECENT_LEVEL_TIMESTAMP", System.DateTime.Now.Ticks.ToString());
         }
 
-        level_scenes = new string[] { level_scenes[index] };
+        level_scenes = new string[] { level_scenes[index % level_scenes.Length] };
     }
 }
