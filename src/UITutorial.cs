@@ -167,7 +167,6 @@ public class UITutorial : MonoBehaviour
             Time.timeScale = 1f;
             showing_covers = false;
             control.PerfectBias = true;
-            waiting_for_landing = true;
             while (waiting_for_landing)
             {
                 yield return true;
