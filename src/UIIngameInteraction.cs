@@ -63,7 +63,7 @@ public class UIIngameInteraction : MonoBehaviour, IBeginDragHandler, IDragHandle
         if (drag_time_delta < 0f) {
             return;
         }
-        var dpi16 = Screen.dpi;
+        var dpi16 = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
 
         var d = e.position - point_drag_start;
         if (Mathf.Abs(d.x) < Mathf.Abs(d.y)) {
@@ -91,7 +91,7 @@ public class UIIngameInteraction : MonoBehaviour, IBeginDragHandler, IDragHandle
         if (drag_time_delta < 0f) {
             return;
         }
-        var dpi16 = Screen.dpi;
+        var dpi16 = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
         var d = e.position - point_drag_start;
         if (Mathf.Abs(d.x) < Mathf.Abs(d.y)) {
             return;
