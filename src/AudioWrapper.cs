@@ -33,6 +33,10 @@ public class AudioWrapper : MonoBehaviour {
 
 	public void Play(bool replay) {
 		volume = 1;
+		if (fading_to_stop) {
+			CancelInvoke("Stop");
+			StopAllCoroutines();
+		}
 		fading_to_stop = false;
 		src.loop = false;
 		
@@ -43,6 +47,10 @@ public class AudioWrapper : MonoBehaviour {
 
 	public void PlayRepeat() {
 		volume = 1;
+		if (fading_to_stop) {
+			CancelInvoke("Stop");
+			StopAllCoroutines();
+		}
 		fading_to_stop = false;
 		src.loop = true;
 		if(!src.isPlaying) {

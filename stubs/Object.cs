@@ -230,6 +230,8 @@ namespace UnityEngine
         public void StopAllCoroutines() { World.StopCoroutines(this, c => true); }
 
         public void Invoke(string methodName, float time) { World.invokes.Add(new World.PendingInvoke(this, methodName, Time.time + time)); }
+
+        public void CancelInvoke(string methodName) { World.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
     }
 
     public class ScriptableObject : Object

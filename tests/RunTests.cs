@@ -15,7 +15,12 @@ public class RunTests : GameTest
         var queued = new List<GameplayPlatform>();
         stage.hook_new_playform_queued += () => queued.Add(stage.last_platform);
         Do("hold");
-        Wait(2);
+        Wait(1);
+        // a moment off the ground fades the footsteps out; running on keeps them playing
+        var footstep = Find<GameplaySound>().sfx_footstep;
+        footstep.FadeToStop(0.2f);
+        Assert.False(Until(() => !footstep.is_playing, 0.5f));
+        Wait(0.5f);
         Assert.Equal("Hide", Find<UIMainmenu>().anim.currentStateName);
         Assert.True(Find<GameplaySound>().bmg.is_playing);
         Assert.True(state.stamina < state.max_stamina);
