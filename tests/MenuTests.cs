@@ -92,11 +92,8 @@ public class MenuTests : GameTest
         ToMenu();
         Do("click OfflineConfirm");
         Assert.Equal(60, Data.coins);
-    }
 
-    [Fact]
-    public void The_offline_ad_button_works_once_the_video_loads_after_the_popup_shows()
-    {
+        // the video loads only after the popup shows
         FileUtils.SaveToFile(new GameplayUserData.Data { recent_active_timestamp = DateTime.Now.AddHours(-2).Ticks }, "SAVE_DATA");
         Restart();
         Find<OpenadManager>().load_seconds = 10f;
