@@ -23,8 +23,8 @@ public class ChasingMCTransform : MonoBehaviour
 		if (mc_body == null) {
 			return; 
 		}
-		Vector3 v3_deliver = mc_body.transform.position + v3_diff;
-		transform.position = Vector3.SmoothDamp(transform.position, v3_deliver, ref v3_smoothdamp, 0.4f);
+		Vector3 v3_target = mc_body.transform.position + v3_diff;
+		transform.position = Vector3.SmoothDamp(transform.position, v3_target, ref v3_smoothdamp, 0.4f);
 	}
 }
 

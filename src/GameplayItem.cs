@@ -81,14 +81,14 @@ public class GameplayItem : MonoBehaviour
     // worldpos sync & raycast hit y
     private void SyncWithPlatform(GameplayPlatform platform)
     {
-        Vector3 mc_fly_pos = this.transform.position;
+        Vector3 item_pos = this.transform.position;
         var bounds = platform.GetBounds();
-        mc_fly_pos.x = platform.transform.position.x;
-        mc_fly_pos.z = Mathf.Clamp(mc_fly_pos.z, bounds.min.z, bounds.max.z);
-        this.transform.position = mc_fly_pos;
-        mc_fly_pos.y = bounds.max.y;
+        item_pos.x = platform.transform.position.x;
+        item_pos.z = Mathf.Clamp(item_pos.z, bounds.min.z, bounds.max.z);
+        this.transform.position = item_pos;
+        item_pos.y = bounds.max.y;
 
-        var hits = Physics.RaycastAll(mc_fly_pos, Vector3.down, bounds.size.y);
+        var hits = Physics.RaycastAll(item_pos, Vector3.down, bounds.size.y);
         foreach (var hit in hits)
         {
             if (hit.collider.gameObject != platform.mesh_ground.gameObject)

@@ -196,38 +196,38 @@ public class GameplayMCAnim : MonoBehaviour
 	private void Update()
 	{
 		UpdateRunSpeedDelta();
-		bool _is_airborne = state.time_since_last_contact > 0.1f;
-		if(_is_airborne != was_airbourne)
+		bool is_airborne = state.time_since_last_contact > 0.1f;
+		if(is_airborne != was_airbourne)
 		{
-			var n = mc_anim.GetCurrentAnimatorStateInfo(0);
-			mc_anim.Play(n.shortNameHash, 0, 0.99f);
+			var state_info = mc_anim.GetCurrentAnimatorStateInfo(0);
+			mc_anim.Play(state_info.shortNameHash, 0, 0.99f);
 		}
 		float recent_angle_air = (state.recent_velocity_angle);
 
 		if(mc_anim.gameObject.activeInHierarchy)
 		{
 			mc_anim.SetBool("idle", state.Idle);
-			mc_anim.SetBool("airbourne",_is_airborne);
+			mc_anim.SetBool("airbourne",is_airborne);
 			mc_anim.SetFloat("vy", state.mc_body.velocity.y);
 		}
-		was_airbourne = _is_airborne;
+		was_airbourne = is_airborne;
 
-		if(_is_airborne)
+		if(is_airborne)
 		{
 			if(trails.particle_walking.isPlaying)
 			{
 				trails.particle_walking.Stop();
 			}
 		}
-		if(!_is_airborne)
+		if(!is_airborne)
 		{
 			if(!trails.particle_walking.isPlaying)
 			{
 				trails.particle_walking.Play();
 			}
 		}
-		SetPSPlaying(trails.particle_walking, !state.Idle && !state.isGameover && !_is_airborne);
-		SetPSPlaying(trails.particle_running, !state.Idle && !state.isGameover && !_is_airborne && state.control_running);
+		SetPSPlaying(trails.particle_walking, !state.Idle && !state.isGameover && !is_airborne);
+		SetPSPlaying(trails.particle_running, !state.Idle && !state.isGameover && !is_airborne && state.control_running);
 		mc_transform.localPosition = Vector3.SmoothDamp(mc_transform.localPosition,
 			state.IsFlying ? flying_transform_offset : Vector3.zero,
 			ref smoothdamp_flying_transform_offset,

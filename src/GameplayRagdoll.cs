@@ -23,9 +23,9 @@ public class GameplayRagdoll : MonoBehaviour {
 	}
 
 	public GameplayRagdoll CloneAndSubstitute() {
-		var n = Instantiate<GameplayRagdoll>(this);
-		n.Substitute();
-		return n;
+		var clone = Instantiate<GameplayRagdoll>(this);
+		clone.Substitute();
+		return clone;
 	}
 
 	void SyncRagdollBody() {

@@ -64,8 +64,8 @@ public class GameplaySound : MonoBehaviour
 
     void CheckFootstepSFX()
     {
-        bool wrong_state_cond = this.state.time_since_last_contact > 0.1f;
-        if (this.state.Idle || wrong_state_cond || this.state.isGameover)
+        bool is_airborne = this.state.time_since_last_contact > 0.1f;
+        if (this.state.Idle || is_airborne || this.state.isGameover)
         {
             this.sfx_footstep.FadeToStop(0.2f);
             return;

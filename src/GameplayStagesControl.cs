@@ -34,7 +34,7 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
 
     List<GameplayStage> stages;
 
-    List<GameplayStage> new_state_candidates = new List<GameplayStage>();
+    List<GameplayStage> new_stage_candidates = new List<GameplayStage>();
 
     void Awake()
     {
@@ -107,7 +107,7 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
 
     void OnReplay()
     {
-        new_state_candidates.Clear();
+        new_stage_candidates.Clear();
 
         foreach ( var starting_stage in starting_stages )
             starting_stage.gameObject.SetActive( false );
@@ -158,7 +158,7 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
 
     void GenNextStage()
     {        
-        new_state_candidates.Clear();
+        new_stage_candidates.Clear();
         for ( int stage_index = 0; stage_index < 1; stage_index++ )
         {
             GameplayStage stage = GetNextStage();
@@ -167,9 +167,9 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
             stage.ContinueFromStage( next_stage, stage_z_offset );
             stage.gameObject.SetActive( false );
 
-            new_state_candidates.Add( stage );
+            new_stage_candidates.Add( stage );
         }
-        GameplayStage chosen_stage = new_state_candidates[0];
+        GameplayStage chosen_stage = new_stage_candidates[0];
 
 
         current_stage = next_stage;
@@ -194,7 +194,7 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
 
         current_stage.SyncPlatformAndItemAppearance( state.mc_body.position );
 
-        foreach ( var stage in new_state_candidates )
+        foreach ( var stage in new_stage_candidates )
             stage.SyncPlatformAndItemAppearance( state.mc_body.position );
     }
 
@@ -219,9 +219,9 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
 
     public void SyncNewStagesPosition(float z_offset = 0)
     {
-        for(int k = 0; k < new_state_candidates.Count; k++)
+        for(int k = 0; k < new_stage_candidates.Count; k++)
         {
-            GameplayStage stage = new_state_candidates[k];
+            GameplayStage stage = new_stage_candidates[k];
             stage.ContinueFromStage(current_stage, state.recent_transition_distance);
             stage.transform.position += Vector3.right * k * state.horizontal_lane_offset;
             stage.transform.position += Vector3.forward * z_offset;
@@ -235,7 +235,7 @@ public class GameplayStagesControl : MonoBehaviour, InterfaceStagesToControl
         next_stage.GetLandingPoint(state.mc_body.position, ref temp_candidate_landing_point, true);
         landing_point.y = Mathf.Min(landing_point.y, temp_candidate_landing_point.y);
 
-        foreach ( var stage in new_state_candidates)
+        foreach ( var stage in new_stage_candidates)
         {
             stage.GetNextLandingPoint(state.mc_body.position, ref temp_candidate_landing_point);
             landing_point.y = Mathf.Min(landing_point.y, temp_candidate_landing_point.y);

@@ -63,13 +63,13 @@ public class UIIngameInteraction : MonoBehaviour, IBeginDragHandler, IDragHandle
         if (drag_time_delta < 0f) {
             return;
         }
-        var dpi16 = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
+        var dpi = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
 
         var d = e.position - point_drag_start;
         if (Mathf.Abs(d.x) < Mathf.Abs(d.y)) {
             return;
         }
-        var v = d.x / dpi16;
+        var v = d.x / dpi;
 
         if (v < -drag_treshold_inches) {
             DragLeft();
@@ -91,12 +91,12 @@ public class UIIngameInteraction : MonoBehaviour, IBeginDragHandler, IDragHandle
         if (drag_time_delta < 0f) {
             return;
         }
-        var dpi16 = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
+        var dpi = Screen.dpi > 0f ? Screen.dpi : debug_dpi;
         var d = e.position - point_drag_start;
         if (Mathf.Abs(d.x) < Mathf.Abs(d.y)) {
             return;
         }
-        var v = d.x / dpi16;
+        var v = d.x / dpi;
         if (v < -drag_up_treshold_inches) {
             Invoke(hook_drag_left);
         } else if (v > drag_up_treshold_inches) {
