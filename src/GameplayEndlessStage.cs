@@ -84,7 +84,7 @@ public class GameplayEndlessStage : MonoBehaviour
             var p = this.gen_platforms[i];
             ++i;
 
-            this.gen_platforms.Add(Object.Instantiate<GameplayPlatform>(p, p.transform.parent));
+            this.gen_platforms.Add(Object.Instantiate(p, p.transform.parent));
         }
         foreach (var p in this.gen_platforms)
             p.gameObject.SetActive(false);

@@ -24,8 +24,7 @@ public class GameplayGameoverSlowmotion : MonoBehaviour {
 			return;
 		}
 
-		var d = Time.unscaledDeltaTime;
-		slow_motion_delta -= d;
+		slow_motion_delta -= Time.unscaledDeltaTime;
 		var percentage_remain = Mathf.InverseLerp(slow_motion_duration, 0, slow_motion_delta);
 		percentage_remain = Mathf.Pow(percentage_remain, 8);
 		Time.timeScale = Mathf.Lerp(0.2f, 1f, percentage_remain);

@@ -117,8 +117,7 @@ public class GameplayItem : MonoBehaviour
         if (this.anim_only)
             return;
 
-        RaycastHit[] hits = null;
-        hits = Physics.RaycastAll(this.transform.position, Vector3.down, 3f);
+        RaycastHit[] hits = Physics.RaycastAll(this.transform.position, Vector3.down, 3f);
         if (hits.Length == 0)
             return;
 
@@ -126,10 +125,8 @@ public class GameplayItem : MonoBehaviour
         {
             if (h.collider.gameObject.layer != LAYER_PLATFORM)
                 continue;
-            var p = h.collider.gameObject;
 
-            var center = h.normal;
-            var dir = Quaternion.AngleAxis(-100, Vector3.left) * center;
+            var dir = Quaternion.AngleAxis(-100, Vector3.left) * h.normal;
 
             this.forward_dir = dir.normalized;
         }

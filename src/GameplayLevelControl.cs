@@ -1,6 +1,9 @@
-public class GameplayLevelControl : UnityEngine.MonoBehaviour
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GameplayLevelControl : MonoBehaviour
 {
-    private System.Collections.Generic.Queue<GameplayPlatform> platform_queue = new System.Collections.Generic.Queue<GameplayPlatform>();
+    private Queue<GameplayPlatform> platform_queue = new Queue<GameplayPlatform>();
 
     public System.Action hook_level_advanced;
 
@@ -38,7 +41,7 @@ public class GameplayLevelControl : UnityEngine.MonoBehaviour
             Destroy(this.platform_queue.Dequeue().gameObject);
 
         // for non-first advancement
-        if (UnityEngine.Time.timeSinceLevelLoad < 2)
+        if (Time.timeSinceLevelLoad < 2)
             return;
 
         if (this.hook_level_advanced != null)

@@ -150,7 +150,6 @@ public class GameplayMCAnim : MonoBehaviour
 		{
 			return;
 		}
-		bool fever_mode = state.in_fever_mode;
 	}
 	void EndJumpingTrail()
 	{
@@ -202,7 +201,6 @@ public class GameplayMCAnim : MonoBehaviour
 			var state_info = mc_anim.GetCurrentAnimatorStateInfo(0);
 			mc_anim.Play(state_info.shortNameHash, 0, 0.99f);
 		}
-		float recent_angle_air = (state.recent_velocity_angle);
 
 		if(mc_anim.gameObject.activeInHierarchy)
 		{

@@ -185,7 +185,7 @@ public class GameplayMCControl : MonoBehaviour
 		}
 		else if(offset > 40)
 		{
-			mc_body.velocity = (state.recent_forward_dir.RotateX(0) * mc_body.velocity.magnitude);
+			mc_body.velocity = state.recent_forward_dir.RotateX(0) * mc_body.velocity.magnitude;
 			mc_body.velocity *= 2f/3f;
 			state.recent_landing_crashed = true;
 		}
@@ -202,8 +202,7 @@ public class GameplayMCControl : MonoBehaviour
 			return;
 		}
 		var ground_angle = Vector3.SignedAngle(Vector3.forward, state.recent_forward_dir, Vector3.right);
-		int good_offset = 0;
-		good_offset = 16 - 4;
+		int good_offset = 16 - 4;
 		float goals_angle = gameplay_angle.x + good_offset;
 		float d = Mathf.DeltaAngle(ground_angle, goals_angle);
 		bool can_continue_gameplay = Mathf.Abs(d) < 80f;
@@ -365,12 +364,12 @@ public class GameplayMCControl : MonoBehaviour
 				v_gameplay_auto_rotate_rate /= 2f;
 			}
 
-			float delta = (v_gameplay_auto_rotate_rate) * Time.fixedDeltaTime;
+			float delta = v_gameplay_auto_rotate_rate * Time.fixedDeltaTime;
 			if(is_holding && state.HaveStamina)
 			{
 				delta += 500 * Time.fixedDeltaTime * rate;
 			}
-			gameplay_angle -= Vector3.right * (delta);
+			gameplay_angle -= Vector3.right * delta;
 			recent_rotated_angle += delta;
 		}
 		this.mc_body.transform.eulerAngles = gameplay_angle;
@@ -568,7 +567,7 @@ public class GameplayMCControl : MonoBehaviour
 	}
 	float GetInputXOffset()
 	{
-		float touch_x_offset = ((float)Input.mousePosition.x/(float)Screen.width);
+		float touch_x_offset = Input.mousePosition.x/Screen.width;
 		touch_x_offset = touch_x_offset * 2.0f - 1;
 		touch_x_offset = Mathf.Clamp(touch_x_offset, -1f, 1f);
 		float touch_x_sqr = 0.5f;

@@ -26,7 +26,7 @@ public class GameplayMain : MonoBehaviour
     private void Awake()
     {
         Application.targetFrameRate = 60;
-        UnityEngine.Random.InitState((int)(System.DateTime.Now.Ticks % 20000));
+        Random.InitState((int)(System.DateTime.Now.Ticks % 20000));
 
         this.mc_anim.camera_control = this.camera_control;
         this.camera_control.SetupMC(this.state);

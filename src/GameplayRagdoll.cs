@@ -23,7 +23,7 @@ public class GameplayRagdoll : MonoBehaviour {
 	}
 
 	public GameplayRagdoll CloneAndSubstitute() {
-		var clone = Instantiate<GameplayRagdoll>(this);
+		var clone = Instantiate(this);
 		clone.Substitute();
 		return clone;
 	}

@@ -102,7 +102,7 @@ public class UIOfflineEarning : MonoBehaviour
         openad = SingletonsContainer.Find<OpenadManager>();
         IsShowing = true;
         anim.Play(anim_show, 0, 0f);
-        text_reward_amount.text = text_reward_amount_2.text = string.Format(text_reward_amount_template, (recent_offline_earning).ToCustomString());
+        text_reward_amount.text = text_reward_amount_2.text = string.Format(text_reward_amount_template, recent_offline_earning.ToCustomString());
         text_ads_reward_amount.text = string.Format(text_reward_amount_template, (recent_offline_earning * 2).ToCustomString());
         button_view_ads.interactable = openad != null && openad.video_reward_loaded;
         var active = openad != null && openad.video_reward_loaded;
