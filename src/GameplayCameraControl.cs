@@ -386,7 +386,7 @@ public class GameplayCameraControl : MonoBehaviour
 		}
 
 		Vector3 clip_min_position = Vector3.zero;
-		GameplayEndlessStage gameplay_endless_stage = null;
+		GameplayEndlessStage gameplay_endless_stage = endless_stage_control;
 
 		if (gameplay_endless_stage != null) {
 			clip_min_position = gameplay_endless_stage.GetLevelPos(target_camera_transform_control.position);

@@ -34,6 +34,10 @@ public class RunTests : GameTest
         var ambient = RenderSettings.ambientLight;
         Assert.InRange(ambient.r, detail.ambient_color.r - 0.02f, detail.ambient_color.r + 0.02f);
         Assert.InRange(ambient.b, detail.ambient_color.b - 0.02f, detail.ambient_color.b + 0.02f);
+        // the camera is kept above the level's ground: dropped far under it, the next frames raise it
+        var camera = Find<GameplayCameraControl>().target_camera_transform_control;
+        camera.position += Vector3.down * (camera.position.y - stage.GetLevelPos(camera.position).y + 100f);
+        Assert.True(Until(() => camera.position.y > stage.GetLevelPos(camera.position).y - 10f, 0.2f));
 
         Assert.True(Play(1, () => state.isGameover));
         Assert.NotEmpty(queued);
