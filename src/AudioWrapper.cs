@@ -33,11 +33,7 @@ public class AudioWrapper : MonoBehaviour {
 
 	public void Play(bool replay) {
 		volume = 1;
-		if (fading_to_stop) {
-			CancelInvoke("Stop");
-			StopAllCoroutines();
-		}
-		fading_to_stop = false;
+		CancelFadeToStop();
 		src.loop = false;
 		
 		if(!src.isPlaying || replay) {
@@ -47,15 +43,19 @@ public class AudioWrapper : MonoBehaviour {
 
 	public void PlayRepeat() {
 		volume = 1;
+		CancelFadeToStop();
+		src.loop = true;
+		if(!src.isPlaying) {
+			src.Play();
+		}
+	}
+
+	void CancelFadeToStop() {
 		if (fading_to_stop) {
 			CancelInvoke("Stop");
 			StopAllCoroutines();
 		}
 		fading_to_stop = false;
-		src.loop = true;
-		if(!src.isPlaying) {
-			src.Play();
-		}
 	}
 
 	public void Stop() {
